@@ -4,6 +4,48 @@ using System.Runtime.InteropServices;
 namespace GPU.ATI
 {
     /// <summary>
+    /// One adapter record as ADL_Adapter_AdapterInfo_Get writes it. Fields follow the native
+    /// AdapterInfo layout in order.
+    /// </summary>
+    struct ADLAdapterInfo
+    {
+        #region Fields
+
+        internal int Size;
+        internal int AdapterIndex;
+
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = ADL.ADL_MAX_PATH)]
+        internal string UDID;
+
+        internal int BusNumber;
+        internal int DeviceNumber;
+        internal int FunctionNumber;
+        internal int VendorID;
+
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = ADL.ADL_MAX_PATH)]
+        internal string AdapterName;
+
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = ADL.ADL_MAX_PATH)]
+        internal string DisplayName;
+
+        internal int Present;
+        internal int Exist;
+
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = ADL.ADL_MAX_PATH)]
+        internal string DriverPath;
+
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = ADL.ADL_MAX_PATH)]
+        internal string DriverPathExt;
+
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = ADL.ADL_MAX_PATH)]
+        internal string PNPString;
+
+        internal int OSDisplayIndex;
+
+        #endregion Fields
+    }
+
+    /// <summary>
     /// Dummy class to satisfy internal structure definition.
     /// </summary>
     struct ADLAdapterInfoArray
