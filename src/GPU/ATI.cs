@@ -45,9 +45,8 @@ namespace GPU.ATI
         }
 
         /// <summary>
-        /// When Active is true, only adapters that ADL reports as active are kept. No live readings
-        /// are taken here, so liveInfos stays empty until a getter passes the 800 ms check or
-        /// Refresh is called.
+        /// When Active is true, only adapters that ADL reports as active are kept. A first set of
+        /// live readings is taken here too, so liveInfos lines up with the kept adapters.
         /// </summary>
         public AtiGpuInfo(bool Active)
         {
@@ -56,6 +55,7 @@ namespace GPU.ATI
             liveInfos = new List<AtiAdapterLiveInfo>();
             rnd = new Random();
             RefreshActiveAdapterIndexes(Active);
+            updateLiveInfos();
         }
 
         /// <summary>
@@ -72,9 +72,8 @@ namespace GPU.ATI
         }
 
         /// <summary>
-        /// Text dump of every kept adapter, pairing static and live info by the same position. It
-        /// assumes liveInfos has at least activeAdapterCount entries, which does not hold after the
-        /// Active constructor until a refresh has run.
+        /// Text dump of every kept adapter, pairing static and live info by the same position. Both
+        /// constructors and Simulate fill liveInfos with activeAdapterCount entries.
         /// </summary>
         public string GetDump()
         {
@@ -109,8 +108,8 @@ namespace GPU.ATI
         }
 
         /// <summary>
-        /// Replaces the adapter lists with one fake card. activeAdapterIndexes is left as it was,
-        /// so a later refresh can overwrite these values with real or empty readings.
+        /// Replaces the adapter lists with one fake card. Later refreshes keep these values instead
+        /// of reading the real adapters.
         /// </summary>
         public void Simulate()
         {
@@ -132,14 +131,20 @@ namespace GPU.ATI
             lt.fMemoryClock = 975;
             liveInfos.Add(lt);
             activeAdapterCount = 1;
+            simulated = true;
         }
 
         /// <summary>
         /// Rebuilds liveInfos with one entry per adapter index, in scan order. A reading whose call
-        /// fails or whose entry point is missing keeps its default value of 0.
+        /// fails or whose entry point is missing keeps its default value of 0. After Simulate the
+        /// simulated readings stay.
         /// </summary>
         private void updateLiveInfos()
         {
+            if (simulated)
+            {
+                return;
+            }
             liveInfos = new List<AtiAdapterLiveInfo>();
 
             int status = -1;
@@ -270,8 +275,6 @@ namespace GPU.ATI
                             if (status == ADL.ADL_SUCCESS)
                             {
                                 adapterInfoList = (ADLAdapterInfoArray)System.Runtime.InteropServices.Marshal.PtrToStructure(adapterBuffer, adapterInfoList.GetType());
-                                // The buffer is freed only on the success path.
-                                System.Runtime.InteropServices.Marshal.FreeCoTaskMem(adapterBuffer);
 
                                 int isActive = 0;
                                 for (int i = 0; i < numAdapters; i++)
@@ -333,6 +336,7 @@ namespace GPU.ATI
                                 }
                             }
                         }
+                        System.Runtime.InteropServices.Marshal.FreeCoTaskMem(adapterBuffer);
                     }
                 }
             }
@@ -476,6 +480,7 @@ namespace GPU.ATI
         DateTime lastUpdate;
         List<AtiAdapterLiveInfo> liveInfos;
         Random rnd;
+        bool simulated;
         List<AtiAdapterStaticInfo> staticInfos;
 
     }
@@ -805,14 +810,35 @@ namespace GPU.ATI
         #endregion internal_members
 
         /// <summary>
-        /// lib is not reset to zero after being freed, so a later Lib access returns the released
-        /// handle.
+        /// lib and the cached entry points are cleared after the library is freed, so a later
+        /// access loads the library and looks the entry points up again.
         /// </summary>
         internal static void FreeLib()
         {
             if (lib != System.IntPtr.Zero)
             {
                 FreeLibrary(lib);
+                lib = System.IntPtr.Zero;
+                ADL_Adapter_Active_Get_ = null;
+                ADL_Adapter_Active_Get_Check = false;
+                ADL_Adapter_AdapterInfo_Get_ = null;
+                ADL_Adapter_AdapterInfo_Get_Check = false;
+                ADL_Adapter_NumberOfAdapters_Get_ = null;
+                ADL_Adapter_NumberOfAdapters_Get_Check = false;
+                ADL_Display_DisplayInfo_Get_ = null;
+                ADL_Display_DisplayInfo_Get_Check = false;
+                ADL_Main_Control_Create_ = null;
+                ADL_Main_Control_Create_Check = false;
+                ADL_Main_Control_Destroy_ = null;
+                ADL_Main_Control_Destroy_Check = false;
+                ADL_Overdrive5_CurrentActivity_Get_ = null;
+                ADL_Overdrive5_CurrentActivity_Get_Check = false;
+                ADL_Overdrive5_FanSpeed_Get_ = null;
+                ADL_Overdrive5_FanSpeed_Get_Check = false;
+                ADL_Overdrive5_FanSpeedInfo_Get_ = null;
+                ADL_Overdrive5_FanSpeedInfo_Get_Check = false;
+                ADL_Overdrive5_Temperature_Get_ = null;
+                ADL_Overdrive5_Temperature_Get_Check = false;
             }
         }
     }

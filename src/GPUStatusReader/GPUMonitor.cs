@@ -222,7 +222,6 @@ namespace GPUStatusReader
         {
             ManagementScope scope;
             ObjectQuery query;
-            ManagementObjectSearcher searcher;
             string spstring;
             string architecture;
             string OSVersionText = "";
@@ -230,8 +229,9 @@ namespace GPUStatusReader
             {
                 scope = new ManagementScope("\\\\" + "." + "\\root\\CIMV2");
                 query = new ObjectQuery("Select * from Win32_OperatingSystem ");
-                searcher = new ManagementObjectSearcher(scope, query);
-                foreach (ManagementObject item in searcher.Get())
+                using ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, query);
+                using ManagementObjectCollection operatingSystems = searcher.Get();
+                foreach (ManagementObject item in operatingSystems)
                 {
                     spstring = (ushort)item["ServicePackMajorVersion"] > 0 ? " SP" + item["ServicePackMajorVersion"].ToString() : "";
                     architecture = "";
@@ -314,8 +314,9 @@ namespace GPUStatusReader
             {
                 ManagementScope scope = new ManagementScope("\\\\" + "." + "\\root\\CIMV2");
                 ObjectQuery query = new ObjectQuery("Select Name, DriverVersion from Win32_VideoController ");
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, query);
-                foreach (ManagementObject item in searcher.Get())
+                using ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, query);
+                using ManagementObjectCollection videoControllers = searcher.Get();
+                foreach (ManagementObject item in videoControllers)
                 {
                     if (((string)item["Name"]).ToUpper().StartsWith("NVIDIA")) nvidiaDriver = ((string)item["DriverVersion"]).Trim();
                     if (((string)item["Name"]).ToUpper().StartsWith("ATI")) atiDriver = ((string)item["DriverVersion"]).Trim();

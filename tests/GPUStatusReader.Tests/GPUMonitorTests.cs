@@ -108,7 +108,6 @@ namespace GPUStatusReader.Tests
             WriteCards(Cards);
             AtiGpuInfo ati = new AtiGpuInfo(true);
             Assert.Equal(1, ati.PhysicalGpuCount);
-            ati.Refresh();
             string dump = ati.GetDump();
             Assert.Contains("sName:                    ATI Radeon HD 5870[0]", dump);
             Assert.Contains("iMaxFanRPM:               4800", dump);
@@ -117,7 +116,12 @@ namespace GPUStatusReader.Tests
             Assert.Equal(1.163f, ati.GetGpuCurrentVoltage(0));
             ati.Simulate();
             Assert.Equal("ATI Radeon HD 4800", ati.GetGpuName(0));
+            ati.Refresh();
+            Assert.Equal(250000, ati.GetGpuClocks(0).GpuClock);
             Assert.Contains("sName:                    ATI Radeon HD 4800[0]", ati.GetDump());
+            ati.Dispose();
+            ati.Dispose();
+            Assert.Equal(1, new AtiGpuInfo(true).PhysicalGpuCount);
         }
 
         [Fact]

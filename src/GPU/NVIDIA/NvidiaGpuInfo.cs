@@ -115,12 +115,15 @@ namespace GPU.NVIDIA
 
         public void RefreshGpuHandles()
         {
-            // A fresh array is made on every refresh. If enumeration fails, physicalGpuCount keeps
-            // its previous value, which is 0 on the first call.
-            gpuHandles = new IntPtr[NVAPI_CONST.NVAPI_MAX_PHYSICAL_GPUS];
+            // A fresh array is made on every refresh. If enumeration fails, gpuHandles and
+            // physicalGpuCount keep their previous values, which are no GPUs on the first call.
+            IntPtr[] tmpGpuHandles = new IntPtr[NVAPI_CONST.NVAPI_MAX_PHYSICAL_GPUS];
             uint tmpPhysicalGpuCount = 0;
-            if (nvw.EnumPhysicalGPUs(ref gpuHandles, ref tmpPhysicalGpuCount) == NvAPI_Status.NVAPI_OK)
+            if (nvw.EnumPhysicalGPUs(ref tmpGpuHandles, ref tmpPhysicalGpuCount) == NvAPI_Status.NVAPI_OK)
+            {
+                gpuHandles = tmpGpuHandles;
                 physicalGpuCount = (int)tmpPhysicalGpuCount;
+            }
             GC.Collect();
         }
 

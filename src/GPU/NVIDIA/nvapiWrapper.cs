@@ -202,15 +202,23 @@ namespace GPU.NVIDIA
             }
         }
         /// <summary>
-        /// These delegate signatures must match the native prototypes exactly. A wrong parameter
-        /// type or order corrupts the stack when the function is called.
+        /// These delegate signatures must match the native prototypes exactly, and NVAPI's
+        /// functions use cdecl. A wrong parameter type, order or calling convention corrupts the
+        /// stack when the function is called.
         /// </summary>
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
         private delegate NvAPI_Status NvAPI_EnumPhysicalGPUs(IntPtr nvGPUHandle, ref uint pGpuCount);
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
         private delegate NvAPI_Status NvAPI_GPU_GetCurrentPCIEDownstreamWidth(IntPtr hPhysicalGpu, ref uint pWidth);
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
         private delegate NvAPI_Status NvAPI_GPU_GetFullName(IntPtr hPhysicalGpu, IntPtr szName);
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
         private delegate NvAPI_Status NvAPI_GPU_GetTachReading(IntPtr hPhysicalGpu, ref uint pValueWidth);
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
         private delegate NvAPI_Status NvAPI_GPU_GetThermalSettings(IntPtr hPhysicalGpu, uint sensorIndex, IntPtr pThermalSettings);
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
         private delegate NvAPI_Status NvAPI_Initialize();
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
         private delegate IntPtr nvapi_QueryInterface(uint ID);
     }
 }
