@@ -54,7 +54,7 @@ namespace GPU.ATI
         /// SizeConst fixes the marshalled array at 40 entries, so the struct has one fixed native
         /// size. With fewer adapters, the trailing entries stay unused.
         /// </summary>
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 40)]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = ADL.ADL_MAX_ADAPTERS)]
         internal ADLAdapterInfo[] ADLAdapterInfo;
     }
 
@@ -81,10 +81,10 @@ namespace GPU.ATI
         /// ByValTStr embeds a fixed 256-character buffer inline. The managed string ends at the
         /// first null in that buffer.
         /// </summary>
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 256)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = ADL.ADL_MAX_PATH)]
         internal string DisplayName;
 
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 256)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = ADL.ADL_MAX_PATH)]
         internal string DisplayManufacturerName;
 
         internal int DisplayType;

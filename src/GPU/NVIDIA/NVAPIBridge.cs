@@ -18,7 +18,7 @@ namespace GPU.NVIDIA
         /// The native struct always has three sensor slots. Only the first count entries hold
         /// readings.
         /// </summary>
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 3)]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = (int)NVAPI_CONST.NVAPI_MAX_THERMAL_SENSORS_PER_GPU)]
         public NV_GPU_THERMAL_SENSOR[] sensor;
     }
 }

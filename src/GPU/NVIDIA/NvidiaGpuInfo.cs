@@ -90,7 +90,7 @@ namespace GPU.NVIDIA
             if (physicalGpuIndex < physicalGpuCount)
             {
                 NV_GPU_THERMAL_SETTINGS tmpThermalSettings = new NV_GPU_THERMAL_SETTINGS();
-                if (nvw.GPU_GetThermalSettings(gpuHandles[physicalGpuIndex], 15, ref tmpThermalSettings) == NvAPI_Status.NVAPI_OK)
+                if (nvw.GPU_GetThermalSettings(gpuHandles[physicalGpuIndex], (uint)NV_THERMAL_TARGET.NVAPI_THERMAL_TARGET_ALL, ref tmpThermalSettings) == NvAPI_Status.NVAPI_OK)
                 {
                     // Only the first count sensors are valid. A sensor with a target other than
                     // GPU or BOARD is ignored, and a missing reading stays 0.

@@ -164,9 +164,9 @@ namespace GPU.NVIDIA
                 // struct is marshalled.
                 ThermalSettings.version = NVAPI_CONST.NV_GPU_THERMAL_SETTINGS_VER;
                 Marshal.StructureToPtr(ThermalSettings, tmpThermalSettings, true);
-                // The sensor index passed here is always 15, and the sensorIndex argument is not
-                // used.
-                ret = nvapiGPUGetThermalSettings(hPhysicalGpu, 15, tmpThermalSettings);
+                // The sensor index passed here is always NVAPI_THERMAL_TARGET_ALL, and the
+                // sensorIndex argument is not used.
+                ret = nvapiGPUGetThermalSettings(hPhysicalGpu, (uint)NV_THERMAL_TARGET.NVAPI_THERMAL_TARGET_ALL, tmpThermalSettings);
                 if (ret == NvAPI_Status.NVAPI_OK) ThermalSettings = (NV_GPU_THERMAL_SETTINGS)Marshal.PtrToStructure(tmpThermalSettings, typeof(NV_GPU_THERMAL_SETTINGS));
                 Marshal.FreeCoTaskMem(tmpThermalSettings);
             }
