@@ -292,7 +292,7 @@ namespace GPU.ATI
                                         if ((isActive != 0) || (!Active))
                                         {
                                             AtiAdapterStaticInfo st = new AtiAdapterStaticInfo();
-                                            st.bActive = (isActive != 0) ? true : false;
+                                            st.bActive = isActive != 0;
                                             st.iPresent = adapterInfoList.ADLAdapterInfo[i].Present;
                                             st.iExist = adapterInfoList.ADLAdapterInfo[i].Exist;
                                             st.sName = adapterInfoList.ADLAdapterInfo[i].AdapterName.Trim();

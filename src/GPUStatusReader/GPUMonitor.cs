@@ -52,17 +52,17 @@ namespace GPUStatusReader
             StringBuilder dump = new StringBuilder();
             try
             {
-                dump.AppendLine(string.Format("########## GPU DUMP - Gadget Dump ##########"));
-                dump.AppendLine(string.Format("-----------------------------------------------"));
+                dump.AppendLine("########## GPU DUMP - Gadget Dump ##########");
+                dump.AppendLine("-----------------------------------------------");
                 dump.AppendLine(string.Format("OS Version:       {0}", GetOSVersionWMI()));
                 dump.AppendLine(string.Format("RuntimeVersion:   {0}", Assembly.GetExecutingAssembly().ImageRuntimeVersion));
-                dump.AppendLine(string.Format("-----------------------------------------------"));
+                dump.AppendLine("-----------------------------------------------");
                 dump.AppendLine(string.Format("ReaderBuild:      {0}", IntPtr.Size == 8 ? "x64" : "x86"));
                 dump.AppendLine(string.Format("ReaderVersion:    {0}", Assembly.GetExecutingAssembly().GetName().Version.ToString()));
                 dump.AppendLine(string.Format("ReaderDirectory:  \\{0}", new DirectoryInfo(new FileInfo(Assembly.GetExecutingAssembly().Location).DirectoryName).Name));
                 if (atiDriver != "")
                 {
-                    dump.AppendLine(string.Format("-----------------------------------------------"));
+                    dump.AppendLine("-----------------------------------------------");
                     dump.AppendLine(string.Format("ATI Driver:       {0}", atiDriver));
                     // On a 32-bit process it checks for atiadlxx.dll first and falls back to
                     // atiadlxy.dll only if atiadlxx.dll is absent. A 64-bit process checks only
@@ -71,7 +71,7 @@ namespace GPUStatusReader
                 }
                 if (nvidiaDriver != "")
                 {
-                    dump.AppendLine(string.Format("-----------------------------------------------"));
+                    dump.AppendLine("-----------------------------------------------");
                     dump.AppendLine(string.Format("NVIDIA Driver:    {0}", nvidiaDriver));
                     dump.AppendLine(string.Format("NVAPI Available:  {0}", File.Exists(Environment.GetFolderPath(Environment.SpecialFolder.System) + "\\" + (IntPtr.Size == 8 ? "nvapi64.dll" : "nvapi.dll"))));
                     dump.AppendLine(string.Format("NTUNE Available:  {0}", File.Exists(new FileInfo(Assembly.GetExecutingAssembly().Location).DirectoryName + "\\" + (IntPtr.Size == 8 ? "nvsulib64.dll" : "nvsulib.dll"))));
@@ -80,7 +80,7 @@ namespace GPUStatusReader
                 {
                     Clocks = item.GPUInfo.GetGpuClocks(item.InternalCardIndex);
                     Temperatures = item.GPUInfo.GetGpuTemperatures(item.InternalCardIndex);
-                    dump.AppendLine(string.Format("-----------------------------------------------"));
+                    dump.AppendLine("-----------------------------------------------");
                     dump.AppendLine(string.Format("Internal Index:   {0}", item.InternalCardIndex));
                     dump.AppendLine(string.Format("Internal Info:    {0}", item.GPUInfo.GetGpuArchitectureInfo(item.InternalCardIndex)));
                     dump.AppendLine(string.Format("Vendor:           {0}", item.Vendor));
@@ -109,8 +109,8 @@ namespace GPUStatusReader
             // produces a report.
             if (!initException.Equals(""))
                 dump.AppendLine(initException);
-            dump.AppendLine(string.Format("-----------------------------------------------"));
-            dump.AppendLine(string.Format("###############################################"));
+            dump.AppendLine("-----------------------------------------------");
+            dump.AppendLine("###############################################");
             File.WriteAllText(Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + "\\GPU Dump.txt", dump.ToString());
         }
 

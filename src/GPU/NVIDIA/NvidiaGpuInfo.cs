@@ -1,4 +1,3 @@
-using GPU.NVIDIA;
 using System;
 using System.Runtime.InteropServices;
 
@@ -63,15 +62,14 @@ namespace GPU.NVIDIA
 
         public string GetGpuName(int physicalGpuIndex)
         {
-            string tmpValue = "";
+            string Value = "";
             if (physicalGpuIndex < physicalGpuCount)
             {
-                string Value = "";
                 // The name stays "" unless the call returns NVAPI_OK.
-                if (nvw.GPU_GetFullName(gpuHandles[physicalGpuIndex], ref Value) == NvAPI_Status.NVAPI_OK) tmpValue = Value;
+                nvw.GPU_GetFullName(gpuHandles[physicalGpuIndex], ref Value);
             }
             GC.Collect();
-            return tmpValue.Trim();
+            return Value.Trim();
         }
 
         public int GetGpuPhysicalMemorySize(int physicalGpuIndex)
