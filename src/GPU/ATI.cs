@@ -408,11 +408,11 @@ namespace GPU.ATI
         /// Unlike the other live getters, this one does not trigger a refresh, so it returns
         /// whatever reading was last cached.
         /// </summary>
-        public float GetGpuCurrentVoltage(int activeAdapterIndex)
+        public float GetGpuCurrentVoltage(int physicalGpuIndex)
         {
-            if (activeAdapterIndex < liveInfos.Count)
+            if (physicalGpuIndex < liveInfos.Count)
             {
-                return liveInfos[activeAdapterIndex].fVddc;
+                return liveInfos[physicalGpuIndex].fVddc;
             }
             return 0;
         }

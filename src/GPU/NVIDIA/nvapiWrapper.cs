@@ -213,7 +213,7 @@ namespace GPU.NVIDIA
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
         private delegate NvAPI_Status NvAPI_GPU_GetFullName(IntPtr hPhysicalGpu, IntPtr szName);
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        private delegate NvAPI_Status NvAPI_GPU_GetTachReading(IntPtr hPhysicalGpu, ref uint pValueWidth);
+        private delegate NvAPI_Status NvAPI_GPU_GetTachReading(IntPtr hPhysicalGpu, ref uint pValue);
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
         private delegate NvAPI_Status NvAPI_GPU_GetThermalSettings(IntPtr hPhysicalGpu, uint sensorIndex, IntPtr pThermalSettings);
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
